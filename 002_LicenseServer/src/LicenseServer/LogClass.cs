@@ -1,0 +1,19 @@
+using System.ServiceProcess;
+
+namespace LicenseServer
+{
+    class LogClass
+    {
+        public static bool CreateLog(string strLogName)
+        {
+            bool bErr = false;
+
+            return bErr;
+
+        }
+
+        public static void WriteToEventLog(LicenseService licenseService, string strLogName, string strSource, string strErrDetail)
+        {
+        }
+    }
+}
