@@ -65,6 +65,11 @@ namespace LicenseServer
             Log("OnCreate");
         }
 
+        static void Main()
+        {
+            ServiceBase.Run(new LicenseService());
+        }
+
 
         public void Log(string log)
         {
@@ -84,7 +89,7 @@ namespace LicenseServer
 
 
                 // get a scheduler, start the schedular before triggers or anything else
-                IScheduler sched = schedFact.GetScheduler();
+                IScheduler sched = schedFact.GetScheduler().Result;
                 sched.Start();
 
                 IJobDetail job = JobBuilder.Create<RetreiveLicenseJob>()
@@ -195,7 +200,7 @@ namespace LicenseServer
             {
                 GALVOTOConfigurator.Class_Log.Instance.Debug("OnStop->ISchedulerFactory->begin");
                 ISchedulerFactory schedFact = new StdSchedulerFactory();
-                IScheduler sched = schedFact.GetScheduler();
+                IScheduler sched = schedFact.GetScheduler().Result;
                 sched.Shutdown(false);
                 GALVOTOConfigurator.Class_Log.Instance.Debug("OnStop->ISchedulerFactory->end");
             }

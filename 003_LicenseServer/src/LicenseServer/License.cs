@@ -6,43 +6,6 @@ using System.Runtime.Serialization.Json;
 using System.IO;
 
 
-namespace LicenseServer
-{
-    [DataContract()]
-    public class JsonClass
-    {
-        
-        public String ToJson()
-        {
-           
-            using (var mStream = new MemoryStream())
-            {
-                DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(this.GetType());
-                jsonSerializer.WriteObject(mStream, this);
-                mStream.Position = 0;
-                StreamReader streamReader = new StreamReader(mStream);
-                return streamReader.ReadToEnd();
-            }            
-        
-        }
-
-        public String ToXml()
-        {
-            using (var mStream = new MemoryStream())
-            {
-                DataContractSerializer jsonSerializer = new DataContractSerializer(GetType());
-                jsonSerializer.WriteObject(mStream, this);
-                mStream.Position = 0;
-                StreamReader streamReader = new StreamReader(mStream);
-                var data = streamReader.ReadToEnd();
-                var p1 = data.IndexOf(">") +1;
-                var p2 = data.LastIndexOf("</") - p1;
-                return data.Substring(p1, p2);
-            }                    
-        }
-    }
-}
-
 namespace LicenseServer.License
 {
     [DataContract()]
@@ -56,6 +19,7 @@ namespace LicenseServer.License
     {
         [DataMember] internal string name;
         [DataMember] internal string validTill;
+        [DataMember] internal string graceTill;
         [DataMember, XmlElement(ElementName = "items")] internal List<VirtuaModuleItemClass> items = new List<VirtuaModuleItemClass>();
     }
 
@@ -88,6 +52,7 @@ namespace LicenseServer.License
         [DataMember]  internal string  issuedDate;
         [DataMember]  internal int     roomNumbers;
          [DataMember]  internal string  validTill;
+         [DataMember]  internal string  graceTill;
         [DataMember, XmlElement(IsNullable = true), XmlElement(ElementName = "items")]
                       internal List<VirtuaModuleItemClass> items = new List<VirtuaModuleItemClass>();
     }

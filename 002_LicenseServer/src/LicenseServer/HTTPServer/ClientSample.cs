@@ -56,8 +56,18 @@ namespace LicenseServer.HTTPServer
             string key = MD5.MD5Encode(LicenseServer.Hardware.DiskUtils.GetDiskSerialNumber());
             BlowFish blowFish = new BlowFish(System.Text.Encoding.UTF8.GetBytes(key));
 
-            var str64 = Convert.ToBase64String(blowFish.Encrypt_ECB(licenseName));
+            var str64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(blowFish.Encrypt_ECB(licenseName)));
             ClientSample.RegistryUtils.Write(@"SOFTWARE\GALVOTO\LicenseServer", "HASH", str64);
+        }
+
+        public void SetLicenseNameToFile(string licenseName)
+        {
+            licenseName = licenseName.Replace("utf-16", "utf-8");
+            string serialNumber = MD5.MD5Encode(DiskUtils.GetDiskSerialNumber());
+
+            BlowFish cipher = new BlowFish(Encoding.UTF8.GetBytes(serialNumber));
+            string hash = Convert.ToBase64String(Encoding.UTF8.GetBytes(cipher.Encrypt_ECB(licenseName)));
+            File.WriteAllText(LicenseServer.Hardware.DiskUtils.GetCurrentDirectory() + "\\license\\main.lic", hash);
         }
 
         public static string GetLicenseNameFromFile()
@@ -367,6 +377,28 @@ namespace LicenseServer.HTTPServer
         public string EncryptJson(string licenseFileName, string json)
         {
             return EncryptString(licenseFileName, json);
+        }
+    }
+
+    public class ClientSample
+    {
+        public class RegistryUtils
+        {
+            public static string Read(string subKey, string name)
+            {
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subKey))
+                {
+                    return (string)key.GetValue(name);
+                }
+            }
+
+            public static void Write(string subKey, string name, string value)
+            {
+                using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(subKey))
+                {
+                    key.SetValue(name, value);
+                }
+            }
         }
     }
 

@@ -1,0 +1,8 @@
+using System;
+
+namespace LicenseServer.Exceptions
+{
+    public class ModuleNotFoundException : Exception
+    {
+    }
+}
