@@ -4,6 +4,7 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using LicenseServer.Hardware;
+using Npgsql;
 
 namespace LicenseServer.Tests
 {
@@ -18,6 +19,27 @@ namespace LicenseServer.Tests
             Directory.CreateDirectory(Folder + "/license");
             var settings = new global::LicenseManager.LicenseSettings { licenseName = "Hotel EU", dbConnectionString = PmsConnectionString, pmsType = pmsType, resort = "EU" };
             new HTTPServer.LicenseManager().SetLicenseNameToFile(settings.ToString());
+        }
+
+        // Resort EU in the PMS database, with 120 rooms.
+        public static void AddResortEU()
+        {
+            Pms("delete from Installed_app_licenses where resort = @p0", "EU");
+            Pms("insert into Installed_app_licenses values (@p0, @p1, @p2, 'Y', 'OPERA PMS')", "EU", "Hotel EU PMS", 120);
+        }
+
+        public static void Pms(string sql, params object[] values)
+        {
+            using (var connection = new NpgsqlConnection(PmsConnectionString))
+            using (var command = new NpgsqlCommand(sql, connection))
+            {
+                for (int i = 0; i < values.Length; i++)
+                {
+                    command.Parameters.AddWithValue("p" + i, values[i]);
+                }
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
         }
 
         public static void WithSettings(string attributes, Action action)

@@ -13,8 +13,7 @@ namespace PMSMonitor
         {
             ZalbeVo.License.License.Instance.LoadLicense(DiskUtils.GetCurrentDirectory()+"\\settings.xml");
         
-            var licenseStr = LicenseServer.HTTPServer.LicenseManager.GetLicenseNameFromFile();
-            LicenseSettings ls = LicenseSettings.LoadFromString(licenseStr); 
+            LicenseSettings ls = LicenseServer.HTTPServer.LicenseManager.GetLicenseSettings();
 
            var pmsLicense =  DatabaseProvider.GetLicenseName(ls.dbConnectionString, ls.pmsType, ls.resort);
          
