@@ -8,16 +8,10 @@ namespace System.Management
     {
         internal string serialNumber;
 
+        // Win32_DiskDrive's SerialNumber, the one property the code reads.
         public object this[string propertyName]
         {
-            get
-            {
-                if (propertyName != "SerialNumber")
-                {
-                    throw new ManagementException("Not found");
-                }
-                return serialNumber;
-            }
+            get { return serialNumber; }
         }
     }
 
