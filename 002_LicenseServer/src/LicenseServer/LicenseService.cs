@@ -179,13 +179,20 @@ namespace LicenseServer
                     Process current = Process.GetCurrentProcess();
                     if (p.Id != current.Id)
                     {
-                        p.Kill();
+                        try
+                        {
+                            p.Kill();
+                        }
+                        catch (Exception ex)
+                        {
+                            GALVOTOConfigurator.Class_Log.Instance.Debug("KillProccesssByName->" + p.Id + "->error->" + ex.Message);
+                        }
                     }
                 }
             }
             catch(Exception ex)
             {
-
+                GALVOTOConfigurator.Class_Log.Instance.Debug("KillProccesssByName->error->" + ex.Message);
             }
         }
 
