@@ -6,9 +6,7 @@ namespace LicenseServer
     {
         public static bool CreateLog(string strLogName)
         {
-            bool bErr = false;
-
-            return bErr;
+            return false;
 
         }
 

@@ -149,8 +149,7 @@ namespace LicenseServer.HTTPServer
 
         private static byte[] ZLibCompress(byte[] data)
         {
-            MemoryStream memoryStream = new MemoryStream(data, 0, data.Length);
-            return Compress(memoryStream);
+            return Compress(new MemoryStream(data, 0, data.Length));
         }
 
 
